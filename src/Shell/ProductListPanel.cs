@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Ralsalor.SceneBuilder.Core;
 using UnityEngine.UIElements;
 using UIOverhaul.Commands;
 using UIOverhaul.Decoratives;

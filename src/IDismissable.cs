@@ -1,0 +1,8 @@
+namespace UIOverhaul.UI
+{
+    /// <summary>An overlay that Escape can close.</summary>
+    public interface IDismissable
+    {
+        void Dismiss();
+    }
+}
