@@ -51,7 +51,7 @@ namespace UIOverhaul.Layers
             OnTreeChanged?.Invoke();
         }
 
-        public static bool IsVisible(LayerTreeItem item)
+        private static bool IsVisible(LayerTreeItem item)
         {
             for (; item != null; item = item.Parent)
                 if (!item.IsVisibleSelf) return false;

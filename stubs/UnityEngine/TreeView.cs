@@ -59,6 +59,7 @@ public class TreeView : VisualElement
 
     public bool IsExpanded(int id) => _expanded.Contains(id);
 
+    // Expands the item alone; this stand-in does not follow expandAllChildren.
     public void ExpandItem(int id, bool expandAllChildren = false)
     {
         _expanded.Add(id);
