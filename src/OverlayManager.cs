@@ -8,8 +8,6 @@ namespace UIOverhaul.UI
     {
         private readonly List<IDismissable> _open = new List<IDismissable>();
 
-        public bool AnyOpen => _open.Count > 0;
-
         public void Register(IDismissable overlay)
         {
             if (!_open.Contains(overlay)) _open.Add(overlay);

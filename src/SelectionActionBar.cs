@@ -1,6 +1,5 @@
 using Ralsalor.SceneBuilder.Core;
 using UIOverhaul.Selection;
-using UIOverhaul.Tools;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -24,8 +23,6 @@ namespace UIOverhaul.UI
             root.pickingMode = PickingMode.Ignore;
 
             _bar = new VisualElement { name = "selection-action-bar" };
-            _bar.RegisterCallback<PointerEnterEvent>(_ => ToolManager.Instance.InputConsumed = true);
-            _bar.RegisterCallback<PointerLeaveEvent>(_ => ToolManager.Instance.InputConsumed = false);
             _bar.Add(new Button(() => RotationPopup.Instance.Show()) { text = "Rotate" });
             _bar.Add(new Button(ShowInfo) { text = "Info" });
             root.Add(_bar);

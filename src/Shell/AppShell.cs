@@ -22,7 +22,8 @@ namespace UIOverhaul.UI.Shell
     public class AppShell : MonoBehaviour
     {
         private VisualElement _root;
-        // Shell elements under the pointer; while there are any, input is consumed by the UI.
+        // Elements of the shell and its overlays under the pointer; while there are any, the UI
+        // consumes the input.
         private readonly HashSet<VisualElement> _hovered = new HashSet<VisualElement>();
 
         public static AppShell Instance { get; private set; }
@@ -57,11 +58,13 @@ namespace UIOverhaul.UI.Shell
             leftColumn.Add(layers);
             new LayerPanel().Build(layers);
 
-            // Enter and leave of every shell element trickle down to the root.
-            _root.RegisterCallback<PointerEnterEvent>(e => Track(e.target, true), TrickleDown.TrickleDown);
-            _root.RegisterCallback<PointerLeaveEvent>(e => Track(e.target, false), TrickleDown.TrickleDown);
-
-            _ = SelectionActionBar.Instance;
+            // Enter and leave of every element of the shell and its overlays trickle down to their roots.
+            foreach (var panel in new MonoBehaviour[] { this, SelectionActionBar.Instance, RotationPopup.Instance, ProductInfoPanel.Instance })
+            {
+                var root = panel.GetComponent<UIDocument>().rootVisualElement;
+                root.RegisterCallback<PointerEnterEvent>(e => Track(e.target, true), TrickleDown.TrickleDown);
+                root.RegisterCallback<PointerLeaveEvent>(e => Track(e.target, false), TrickleDown.TrickleDown);
+            }
             ProductCache.Instance.EnsureLoaded();
             SafezoneManager.Instance.RecheckCollisions();
         }

@@ -37,9 +37,8 @@ namespace UIOverhaul.Tools
                 if (Input.GetKeyDown(KeyCode.Escape)) OverlayManager.Instance.DismissNewest();
             }
 
-            // A click on the empty scene clears the selection. While an overlay is open it takes the
-            // clicks: the product info panel's backdrop covers the scene.
-            if (Input.GetMouseButtonDown(0) && !InputConsumed && !OverlayManager.Instance.AnyOpen)
+            // A click on the empty scene clears the selection.
+            if (Input.GetMouseButtonDown(0) && !InputConsumed)
             {
                 var cmd = new SelectionCommand(SelectionManager.Instance.GetSelectionSnapshot(), new HashSet<SceneObject>());
                 if (!cmd.IsNoOp()) CommandManager.Instance.Execute(cmd);

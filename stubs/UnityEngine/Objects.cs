@@ -82,6 +82,7 @@ public class Component : Object
 {
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
+    public T GetComponent<T>() where T : Component => gameObject.components.OfType<T>().FirstOrDefault();
 }
 
 public class Transform : Component

@@ -36,9 +36,15 @@ public class RotationTests
         Assert.Equal(359, slide.transform.eulerAngles.y);
         Click(Find<Button>("rp-close-btn"));
         Assert.Equal(0, slide.transform.eulerAngles.y);
-        // Cancel recorded nothing: undo now takes back the selection.
+        // From the popup straight onto the scene: the click reaches it.
+        var selection = UIOverhaul.Selection.SelectionManager.Instance;
+        Click(null);
+        Assert.Equal(0, selection.Count);
+        // Cancel recorded nothing: two undos take back the clearing and then the selection.
         Host.Keys(KeyCode.LeftControl, KeyCode.Z);
-        Assert.Equal(0, UIOverhaul.Selection.SelectionManager.Instance.Count);
+        Assert.Equal([slide], selection.Selected);
+        Host.Keys(KeyCode.LeftControl, KeyCode.Z);
+        Assert.Equal(0, selection.Count);
     }
 
     [Fact]
