@@ -33,11 +33,6 @@ public static class Host
         Input.mouseDown = false;
     }
 
-    public static void Frames(int count)
-    {
-        for (int i = 0; i < count; i++) Frame();
-    }
-
     static List<Action> Take(List<Action> queue)
     {
         var taken = queue.ToList();

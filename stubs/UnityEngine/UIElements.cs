@@ -95,7 +95,6 @@ public class KeyDownEvent : EventBase { public KeyCode keyCode { get; internal s
 
 public class ChangeEvent<T> : EventBase
 {
-    public T previousValue { get; internal set; }
     public T newValue { get; internal set; }
 }
 
@@ -259,9 +258,8 @@ public class BaseField<T> : VisualElement
         set
         {
             if (EqualityComparer<T>.Default.Equals(_value, value)) return;
-            var previous = _value;
             _value = value;
-            SendEvent(new ChangeEvent<T> { previousValue = previous, newValue = value });
+            SendEvent(new ChangeEvent<T> { newValue = value });
         }
     }
 
