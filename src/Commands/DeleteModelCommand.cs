@@ -1,11 +1,10 @@
 using Ralsalor.SceneBuilder.Core;
-using UIOverhaul.Safezone;
 
 namespace UIOverhaul.Commands
 {
     /// <summary>
     /// Takes models out of the scene by deactivating them, so they leave the registry and the
-    /// selection; undo activates them again.
+    /// selection; undo activates them again. The registry's change rechecks the safety zones.
     /// </summary>
     public class DeleteModelCommand : ICommand
     {
@@ -21,7 +20,6 @@ namespace UIOverhaul.Commands
         {
             foreach (var target in _targets)
                 if (target != null) target.gameObject.SetActive(inScene);
-            SafezoneManager.Instance.RecheckCollisions();
         }
     }
 }
