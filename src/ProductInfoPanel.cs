@@ -37,6 +37,7 @@ namespace UIOverhaul.UI
         private SceneObject _currentObject;
         private Product _cachedProduct;
         private bool _isVisible;
+        private Action<Shell.ShellTheme> _onThemeChanged;
 
         // =======================================================================
         // Singleton
@@ -74,10 +75,14 @@ namespace UIOverhaul.UI
 
         private void OnDestroy()
         {
-            // Goes through Exists so teardown only unsubscribes from a cache that is already
-            // there.
+            // Goes through Exists so teardown only unsubscribes from a cache or units manager that
+            // is already there.
             if (ProductCache.Exists)
                 ProductCache.Instance.OnLoaded -= OnCacheLoaded;
+            if (UnitsManager.Exists)
+                UnitsManager.Instance.OnUnitsChanged -= OnUnitsChanged;
+            if (Shell.AppShell.Instance != null)
+                Shell.AppShell.Instance.OnThemeChanged -= _onThemeChanged;
             if (_instance == this) _instance = null;
         }
 
@@ -254,16 +259,18 @@ namespace UIOverhaul.UI
             _imageLoading.style.display = DisplayStyle.Flex;
             _image.style.backgroundImage = null;
 
-            // The sprite may arrive after the panel was hidden. The _isVisible checks leave a
-            // hidden panel unchanged.
+            // The sprite may arrive after the panel was hidden or moved to another object. Those
+            // checks leave the panel unchanged.
+            var requestedFor = _currentObject;
             ImageCache.Instance.RequestSprite(fullUrl, sprite =>
             {
-                if (sprite != null && _isVisible)
+                bool current = _isVisible && _currentObject == requestedFor;
+                if (sprite != null && current)
                 {
                     _image.style.backgroundImage = new StyleBackground(sprite.texture);
                     _imageLoading.style.display = DisplayStyle.None;
                 }
-                else if (_isVisible)
+                else if (current)
                 {
                     _imageLoading.text = "Failed to load";
                 }
@@ -313,7 +320,8 @@ namespace UIOverhaul.UI
             root.style.bottom   = 0;
 
             ApplyThemeClass(root, Shell.AppShell.Instance.CurrentTheme);
-            Shell.AppShell.Instance.OnThemeChanged += theme => ApplyThemeClass(root, theme);
+            _onThemeChanged = theme => ApplyThemeClass(root, theme);
+            Shell.AppShell.Instance.OnThemeChanged += _onThemeChanged;
 
             // --- Overlay — click outside panel to close ---
             _overlay = new VisualElement { name = "pip-overlay" };

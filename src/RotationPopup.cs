@@ -25,6 +25,7 @@ namespace UIOverhaul.UI
         private TransformCommand.Snapshot[] _beforeSnapshots;
         private readonly List<SceneObject> _targets = new List<SceneObject>();
         private float _initialAngle;
+        private System.Action<Shell.ShellTheme> _onThemeChanged;
 
         public static RotationPopup Instance
         {
@@ -52,6 +53,7 @@ namespace UIOverhaul.UI
 
         private void OnDestroy()
         {
+            if (Shell.AppShell.Instance != null) Shell.AppShell.Instance.OnThemeChanged -= _onThemeChanged;
             if (_instance == this) _instance = null;
         }
 
@@ -111,7 +113,9 @@ namespace UIOverhaul.UI
             OverlayManager.Instance.Unregister(this);
         }
 
-        void IDismissable.Dismiss() => Hide();
+        // Dismissing, for example with Escape, cancels like the close button, so the preview is
+        // reverted rather than kept unrecorded.
+        void IDismissable.Dismiss() => OnCancel();
 
         private void OnSliderChanged(ChangeEvent<int> evt)
         {
@@ -250,7 +254,8 @@ namespace UIOverhaul.UI
             root.style.bottom = 0;
 
             ApplyThemeClass(root, Shell.AppShell.Instance.CurrentTheme);
-            Shell.AppShell.Instance.OnThemeChanged += theme => ApplyThemeClass(root, theme);
+            _onThemeChanged = theme => ApplyThemeClass(root, theme);
+            Shell.AppShell.Instance.OnThemeChanged += _onThemeChanged;
 
             _container = new VisualElement { name = "rp-container" };
             _container.pickingMode = PickingMode.Position;

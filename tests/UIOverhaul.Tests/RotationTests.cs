@@ -31,6 +31,13 @@ public class RotationTests
         Assert.Equal(0, slide.transform.eulerAngles.y);
         Assert.False(zones.IsColliding(slide));
 
+        // Escape dismisses the popup and reverts the preview.
+        Click(Find<Button>("Rotate"));
+        Find<SliderInt>("rp-slider").value = 90;
+        Host.Keys(KeyCode.Escape);
+        Assert.Equal(0, slide.transform.eulerAngles.y);
+        Assert.False(zones.IsColliding(slide));
+
         Click(Find<Button>("Rotate"));
         Click(Find<Button>("<"));
         Assert.Equal(359, slide.transform.eulerAngles.y);
