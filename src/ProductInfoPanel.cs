@@ -12,7 +12,7 @@ namespace UIOverhaul.UI
     /// Single instance via <see cref="Instance"/>. Any caller receives the same
     /// component and its visibility state is always consistent.
     /// </summary>
-    public class ProductInfoPanel : UnityEngine.MonoBehaviour, IDismissable
+    public class ProductInfoPanel : MonoBehaviour, IDismissable
     {
         private static ProductInfoPanel _instance;
 

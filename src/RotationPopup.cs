@@ -12,7 +12,7 @@ namespace UIOverhaul.UI
     /// Floating popup for rotating the selected model around the Y axis.
     /// Supports live preview via slider + quick steps, and confirmation with Undo.
     /// </summary>
-    public class RotationPopup : UnityEngine.MonoBehaviour, IDismissable
+    public class RotationPopup : MonoBehaviour, IDismissable
     {
         private static RotationPopup _instance;
 
