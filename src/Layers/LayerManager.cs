@@ -84,10 +84,10 @@ namespace UIOverhaul.Layers
             OnTreeChanged?.Invoke();
         }
 
-        /// <summary>Moves the item to the end of the layer.</summary>
+        /// <summary>Moves the item to the end of the layer; the tree changes once.</summary>
         public void Move(LayerTreeItem item, LayerTreeItem layer)
         {
-            Remove(item);
+            SiblingsIn(item.Parent).Remove(item);
             Insert(item, layer, int.MaxValue);
         }
 
